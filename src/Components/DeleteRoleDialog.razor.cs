@@ -1,0 +1,128 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Identity;
+using MudBlazor;
+
+namespace MicroPlumberd.Services.Identity.Blazor.Components;
+
+/// <summary>
+/// Confirmation dialog that deletes a role by id after a second click, and refuses to delete the
+/// role named "Admin". It closes with true only when the delete succeeds.
+/// </summary>
+public class DeleteRoleDialog : ComponentBase
+{
+    [CascadingParameter] IMudDialogInstance MudDialog { get; set; } = default!;
+
+    [Parameter]
+    public RoleManager<Role> RoleManager { get; set; } = default!;
+
+    [Parameter]
+    public Role Role { get; set; } = default!;
+
+    private bool _isSubmitting;
+    private string? _errorMessage;
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<MudDialog>(0);
+        builder.AddAttribute(1, "DialogContent", (RenderFragment)(content =>
+        {
+            content.OpenComponent<MudStack>(2);
+            content.AddComponentParameter(3, "Spacing", 2);
+            content.AddAttribute(4, "ChildContent", (RenderFragment)(stack =>
+            {
+                stack.OpenComponent<MudText>(5);
+                stack.AddAttribute(6, "ChildContent", (RenderFragment)(text =>
+                {
+                    text.AddContent(7, "Are you sure you want to delete role ");
+                    text.OpenElement(8, "strong");
+                    text.AddContent(9, Role.Name);
+                    text.CloseElement();
+                    text.AddContent(10, "?");
+                }));
+                stack.CloseComponent();
+
+                stack.OpenComponent<MudAlert>(12);
+                stack.AddComponentParameter(13, "Severity", Severity.Warning);
+                stack.AddAttribute(14, "ChildContent", (RenderFragment)(alert => alert.AddContent(15, "This action cannot be undone.")));
+                stack.CloseComponent();
+
+                if (!string.IsNullOrEmpty(_errorMessage))
+                {
+                    stack.OpenComponent<MudAlert>(16);
+                    stack.AddComponentParameter(17, "Severity", Severity.Error);
+                    stack.AddAttribute(18, "ChildContent", (RenderFragment)(alert => alert.AddContent(19, _errorMessage)));
+                    stack.CloseComponent();
+                }
+            }));
+            content.CloseComponent();
+        }));
+        builder.AddAttribute(20, "DialogActions", (RenderFragment)(actions =>
+        {
+            actions.OpenComponent<MudButton>(21);
+            actions.AddComponentParameter(22, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
+            actions.AddAttribute(23, "ChildContent", (RenderFragment)(button => button.AddContent(24, "Cancel")));
+            actions.CloseComponent();
+
+            actions.OpenComponent<MudButton>(26);
+            actions.AddComponentParameter(27, "Color", Color.Error);
+            actions.AddComponentParameter(28, "Variant", Variant.Filled);
+            actions.AddComponentParameter(29, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
+            actions.AddComponentParameter(30, "Disabled", _isSubmitting);
+            actions.AddAttribute(31, "ChildContent", (RenderFragment)(button => button.AddContent(32, _isSubmitting ? "Deleting..." : "Delete")));
+            actions.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
+
+    private void Cancel() => MudDialog.Cancel();
+
+    private async Task Submit()
+    {
+        // The comparison is exact and case-sensitive, so a role named "admin" or "ADMIN" is not
+        // protected. The check runs before any store access.
+        if (Role.Name == "Admin")
+        {
+            _errorMessage = "Cannot delete the Admin role";
+            return;
+        }
+
+        _isSubmitting = true;
+        _errorMessage = null;
+
+        try
+        {
+            // The role is reloaded by id instead of deleting the passed instance. A role already
+            // removed elsewhere is then reported as not found, not thrown.
+            var role = await RoleManager.FindByIdAsync(Role.Id);
+            if (role is null)
+            {
+                _errorMessage = "Role not found";
+                return;
+            }
+
+            var result = await RoleManager.DeleteAsync(role);
+
+            // A failed delete leaves the dialog open and shows the joined Identity error
+            // descriptions.
+            if (!result.Succeeded)
+            {
+                _errorMessage = string.Join(", ", result.Errors.Select(e => e.Description));
+                return;
+            }
+
+            MudDialog.Close(DialogResult.Ok(true));
+        }
+        catch (Exception ex)
+        {
+            _errorMessage = ex.Message;
+        }
+        finally
+        {
+            // Runs on every path, including the not-found and failure returns, so the Delete
+            // button is enabled again.
+            _isSubmitting = false;
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Identity;
+using MudBlazor;
+
+namespace MicroPlumberd.Services.Identity.Blazor.Components;
+
+/// <summary>
+/// Dialog that sets a new password for a user without asking for the old one; it closes with true
+/// on success.
+/// </summary>
+public class ResetPasswordDialog : ComponentBase
+{
+    [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
+
+    [Parameter] public UserManager<User> UserManager { get; set; } = null!;
+    [Parameter] public User User { get; set; } = null!;
+
+    private string _newPassword = string.Empty;
+    private bool _isSubmitting;
+    private string? _errorMessage;
+
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<global::MudBlazor.MudDialog>(0);
+        __builder.AddAttribute(1, "DialogContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::MudBlazor.MudStack>(2);
+            __builder2.AddComponentParameter(3, "Spacing", 3);
+            __builder2.AddAttribute(4, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.OpenComponent<global::MudBlazor.MudTextField<string>>(5);
+                __builder3.AddComponentParameter(6, "Label", "New Password");
+                __builder3.AddComponentParameter(7, "Required", true);
+                __builder3.AddComponentParameter(8, "InputType", InputType.Password);
+                __builder3.AddComponentParameter(9, "Variant", Variant.Outlined);
+                __builder3.AddComponentParameter(10, "Value", _newPassword);
+                __builder3.AddComponentParameter(11, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _newPassword = __value, _newPassword)));
+                __builder3.CloseComponent();
+                if (!string.IsNullOrEmpty(_errorMessage))
+                {
+                    __builder3.OpenComponent<global::MudBlazor.MudAlert>(12);
+                    __builder3.AddComponentParameter(13, "Severity", Severity.Error);
+                    __builder3.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
+                        __builder4.AddContent(15, _errorMessage);
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                }
+            }
+            ));
+            __builder2.CloseComponent();
+        }
+        ));
+        __builder.AddAttribute(16, "DialogActions", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::MudBlazor.MudButton>(17);
+            __builder2.AddComponentParameter(18, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Cancel));
+            __builder2.AddAttribute(19, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddContent(20, "Cancel");
+            }
+            ));
+            __builder2.CloseComponent();
+            __builder2.AddMarkupContent(21, "\n        ");
+            __builder2.OpenComponent<global::MudBlazor.MudButton>(22);
+            __builder2.AddComponentParameter(23, "Color", Color.Primary);
+            __builder2.AddComponentParameter(24, "Variant", Variant.Filled);
+            __builder2.AddComponentParameter(25, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Submit));
+            __builder2.AddComponentParameter(26, "Disabled", _isSubmitting);
+            __builder2.AddAttribute(27, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddContent(28, _isSubmitting ? "Resetting..." : "Reset Password");
+            }
+            ));
+            __builder2.CloseComponent();
+        }
+        ));
+        __builder.CloseComponent();
+    }
+
+    private void Cancel() => MudDialog.Cancel();
+
+    private async Task Submit()
+    {
+        // Whitespace-only input is stopped here; other length and character rules are left to
+        // Identity's password validators, whose failures appear in result.Errors.
+        if (string.IsNullOrWhiteSpace(_newPassword))
+        {
+            _errorMessage = "Password is required";
+            return;
+        }
+
+        // Disables the button so a double click cannot generate and use two reset tokens at once.
+        _isSubmitting = true;
+        _errorMessage = null;
+        try
+        {
+            // A reset token is generated and consumed immediately, which lets an administrator use
+            // ResetPasswordAsync without the user's current password.
+            var token = await UserManager.GeneratePasswordResetTokenAsync(User);
+            // Both calls must use the same User instance; the token is tied to that user and is
+            // not shown or stored anywhere.
+            var result = await UserManager.ResetPasswordAsync(User, token, _newPassword);
+            if (!result.Succeeded)
+            {
+                // Validator failures such as too short or missing a digit are joined into one
+                // message, and the dialog stays open.
+                _errorMessage = string.Join(", ", result.Errors.Select(e => e.Description));
+                return;
+            }
+
+            MudDialog.Close(DialogResult.Ok(true));
+        }
+        catch (Exception ex)
+        {
+            // Exceptions from token generation or reset are shown inline instead of closing the
+            // dialog.
+            _errorMessage = ex.Message;
+        }
+        finally
+        {
+            // Runs after the early return too, so the button text goes back to "Reset Password".
+            _isSubmitting = false;
+        }
+    }
+}
