@@ -12,7 +12,7 @@ namespace MicroPlumberd.Services.Identity.Blazor.Components;
 /// emailed link to set one. On success it closes with the created User as the result; on failure it
 /// stays open and shows the error.
 /// </summary>
-public class AddUserDialog : ComponentBase
+public partial class AddUserDialog : ComponentBase
 {
     [CascadingParameter] IMudDialogInstance MudDialog { get; set; } = default!;
 

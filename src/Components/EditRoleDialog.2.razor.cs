@@ -7,17 +7,8 @@ namespace MicroPlumberd.Services.Identity.Blazor.Components;
 /// <summary>
 /// Dialog that renames one role; it closes with the updated Role as its result, or is cancelled.
 /// </summary>
-public class EditRoleDialog : ComponentBase
+public partial class EditRoleDialog : ComponentBase
 {
-    [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
-
-    [Parameter] public RoleManager<Role> RoleManager { get; set; } = null!;
-    [Parameter] public Role Role { get; set; } = null!;
-
-    private string _roleName = string.Empty;
-    private bool _isSubmitting;
-    private string? _errorMessage;
-
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<global::MudBlazor.MudDialog>(0);
@@ -70,14 +61,6 @@ public class EditRoleDialog : ComponentBase
         ));
         __builder.CloseComponent();
     }
-
-    protected override void OnInitialized()
-    {
-        // Role.Name can be null, so the text field starts empty rather than receiving null.
-        _roleName = Role.Name ?? string.Empty;
-    }
-
-    private void Cancel() => MudDialog.Cancel();
 
     private async Task Submit()
     {

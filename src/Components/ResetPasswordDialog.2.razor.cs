@@ -8,17 +8,8 @@ namespace MicroPlumberd.Services.Identity.Blazor.Components;
 /// Dialog that sets a new password for a user without asking for the old one; it closes with true
 /// on success.
 /// </summary>
-public class ResetPasswordDialog : ComponentBase
+public partial class ResetPasswordDialog : ComponentBase
 {
-    [CascadingParameter] private IMudDialogInstance MudDialog { get; set; } = null!;
-
-    [Parameter] public UserManager<User> UserManager { get; set; } = null!;
-    [Parameter] public User User { get; set; } = null!;
-
-    private string _newPassword = string.Empty;
-    private bool _isSubmitting;
-    private string? _errorMessage;
-
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<global::MudBlazor.MudDialog>(0);
@@ -34,12 +25,20 @@ public class ResetPasswordDialog : ComponentBase
                 __builder3.AddComponentParameter(10, "Value", _newPassword);
                 __builder3.AddComponentParameter(11, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _newPassword = __value, _newPassword)));
                 __builder3.CloseComponent();
+                __builder3.OpenComponent<global::MudBlazor.MudTextField<string>>(12);
+                __builder3.AddComponentParameter(13, "Label", "Confirm Password");
+                __builder3.AddComponentParameter(14, "Required", true);
+                __builder3.AddComponentParameter(15, "InputType", InputType.Password);
+                __builder3.AddComponentParameter(16, "Variant", Variant.Outlined);
+                __builder3.AddComponentParameter(17, "Value", _confirmPassword);
+                __builder3.AddComponentParameter(18, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _confirmPassword = __value, _confirmPassword)));
+                __builder3.CloseComponent();
                 if (!string.IsNullOrEmpty(_errorMessage))
                 {
-                    __builder3.OpenComponent<global::MudBlazor.MudAlert>(12);
-                    __builder3.AddComponentParameter(13, "Severity", Severity.Error);
-                    __builder3.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.AddContent(15, _errorMessage);
+                    __builder3.OpenComponent<global::MudBlazor.MudAlert>(19);
+                    __builder3.AddComponentParameter(20, "Severity", Severity.Error);
+                    __builder3.AddAttribute(21, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
+                        __builder4.AddContent(22, _errorMessage);
                     }
                     ));
                     __builder3.CloseComponent();
@@ -49,22 +48,22 @@ public class ResetPasswordDialog : ComponentBase
             __builder2.CloseComponent();
         }
         ));
-        __builder.AddAttribute(16, "DialogActions", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::MudBlazor.MudButton>(17);
-            __builder2.AddComponentParameter(18, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Cancel));
-            __builder2.AddAttribute(19, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddContent(20, "Cancel");
+        __builder.AddAttribute(23, "DialogActions", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::MudBlazor.MudButton>(24);
+            __builder2.AddComponentParameter(25, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Cancel));
+            __builder2.AddAttribute(26, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddContent(27, "Cancel");
             }
             ));
             __builder2.CloseComponent();
-            __builder2.AddMarkupContent(21, "\n        ");
-            __builder2.OpenComponent<global::MudBlazor.MudButton>(22);
-            __builder2.AddComponentParameter(23, "Color", Color.Primary);
-            __builder2.AddComponentParameter(24, "Variant", Variant.Filled);
-            __builder2.AddComponentParameter(25, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Submit));
-            __builder2.AddComponentParameter(26, "Disabled", _isSubmitting);
-            __builder2.AddAttribute(27, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddContent(28, _isSubmitting ? "Resetting..." : "Reset Password");
+            __builder2.AddMarkupContent(28, "\n        ");
+            __builder2.OpenComponent<global::MudBlazor.MudButton>(29);
+            __builder2.AddComponentParameter(30, "Color", Color.Primary);
+            __builder2.AddComponentParameter(31, "Variant", Variant.Filled);
+            __builder2.AddComponentParameter(32, "OnClick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, Submit));
+            __builder2.AddComponentParameter(33, "Disabled", _isSubmitting);
+            __builder2.AddAttribute(34, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddContent(35, _isSubmitting ? "Resetting..." : "Reset Password");
             }
             ));
             __builder2.CloseComponent();
@@ -73,8 +72,11 @@ public class ResetPasswordDialog : ComponentBase
         __builder.CloseComponent();
     }
 
-    private void Cancel() => MudDialog.Cancel();
-
+    /// <summary>
+    /// Flow: check that a password is given and both entries match, then generate a reset token and
+    /// apply it right away. No emailed link is needed because the admin already holds the
+    /// UserManager.
+    /// </summary>
     private async Task Submit()
     {
         // Whitespace-only input is stopped here; other length and character rules are left to
@@ -82,6 +84,13 @@ public class ResetPasswordDialog : ComponentBase
         if (string.IsNullOrWhiteSpace(_newPassword))
         {
             _errorMessage = "Password is required";
+            return;
+        }
+
+        // Ordinal comparison of the two entries.
+        if (_newPassword != _confirmPassword)
+        {
+            _errorMessage = "Passwords do not match";
             return;
         }
 

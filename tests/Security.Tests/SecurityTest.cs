@@ -1,0 +1,58 @@
+using Bunit;
+using MicroPlumberd.Services.Identity;
+using MicroPlumberd.Services.Identity.ReadModels;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudBlazor.Services;
+using Xunit;
+
+namespace Security.Tests;
+
+/// <summary>
+/// A bUnit context registered as the example host registers the library: MudBlazor, Identity on a
+/// fresh in-memory store with the default token providers, and the two read models.
+/// </summary>
+public abstract class SecurityTest : IAsyncLifetime
+{
+    protected readonly BunitContext Context = new();
+
+    protected SecurityTest()
+    {
+        Context.JSInterop.Mode = JSRuntimeMode.Loose;
+        Context.Services.AddMudServices();
+        Context.Services.AddDataProtection();
+        Context.Services.AddDbContext<IdentityDbContext<User, Role, string>>(o => o.UseInMemoryDatabase(Guid.NewGuid().ToString()));
+        Context.Services.AddIdentityCore<User>()
+            .AddRoles<Role>()
+            .AddEntityFrameworkStores<IdentityDbContext<User, Role, string>>()
+            .AddDefaultTokenProviders();
+        Context.Services.AddScoped<RolesModel>();
+        Context.Services.AddScoped<UsersModel>();
+    }
+
+    protected RoleManager<Role> RoleManager => Context.Services.GetRequiredService<RoleManager<Role>>();
+    protected UserManager<User> UserManager => Context.Services.GetRequiredService<UserManager<User>>();
+
+    /// <summary>Renders the list beside the providers that open its dialogs, as the example page does.</summary>
+    protected IRenderedComponent<IComponent> RenderWithDialogs<TList>() where TList : IComponent
+        => Context.Render(b =>
+        {
+            b.OpenComponent<MudPopoverProvider>(0);
+            b.CloseComponent();
+            b.OpenComponent<MudDialogProvider>(1);
+            b.CloseComponent();
+            b.OpenComponent<TList>(2);
+            b.CloseComponent();
+        });
+
+    protected static void Click(IRenderedComponent<IComponent> cut, string text)
+        => cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync() => await Context.DisposeAsync();
+}
