@@ -30,8 +30,8 @@ public partial class AddUserDialog : ComponentBase
 
     private string _email = string.Empty;
     /// <summary>
-    /// Starts as null, not empty, so that an untouched Username field falls back to the email in
-    /// Submit. Once typed into and cleared it may hold an empty string, which does not fall back.
+    /// Starts as null; an untouched Username field, or one typed into and cleared, falls back to
+    /// the email in Submit.
     /// </summary>
     private string _userName = null!;
     private string _password = string.Empty;
@@ -41,13 +41,17 @@ public partial class AddUserDialog : ComponentBase
     /// </summary>
     private bool _emailConfirmed = true;
     /// <summary>
-    /// Defaults to true, but it is honoured only when an email sender is configured. Otherwise the
-    /// dialog always asks for a password.
+    /// Starts true when an email sender is configured (see OnInitialized). Otherwise it stays
+    /// false, and the dialog always asks for a password.
     /// </summary>
     private bool _sendInvitationEmail = true;
     private bool _isSubmitting;
     private string? _errorMessage;
     private HashSet<string> _selectedRoles = new();
+
+    [Inject] private NavigationManager NavigationManager { get; set; } = null!;
+
+    protected override void OnInitialized() => _sendInvitationEmail = IsEmailSenderConfigured;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -197,9 +201,8 @@ public partial class AddUserDialog : ComponentBase
             return;
         }
 
-        // The password is demanded only when no invitation is chosen. With no sender configured
-        // and the box still ticked, this check is passed with an empty password, and the create
-        // call further down then uses the password overload.
+        // The password is demanded only when no invitation is chosen, which is always the case
+        // with no sender configured.
         if (!_sendInvitationEmail && string.IsNullOrWhiteSpace(_password))
         {
             _errorMessage = "Password is required";
@@ -214,7 +217,7 @@ public partial class AddUserDialog : ComponentBase
             var user = new User
             {
                 Email = _email,
-                UserName = _userName ?? _email,
+                UserName = string.IsNullOrWhiteSpace(_userName) ? _email : _userName,
                 EmailConfirmed = !_sendInvitationEmail && _emailConfirmed
             };
 
@@ -252,9 +255,8 @@ public partial class AddUserDialog : ComponentBase
                 // URL-encoded because tokens can contain characters such as '+' and '/'.
                 var token = await UserManager.GeneratePasswordResetTokenAsync(user);
                 var encodedToken = System.Net.WebUtility.UrlEncode(token);
-                // This is a relative link, so in the email it has no host and depends on how the
-                // mail client resolves it.
-                var callbackUrl = $"/Account/SetPassword?email={System.Net.WebUtility.UrlEncode(user.Email)}&token={encodedToken}";
+                // The link is absolute from the app's base address, so it works from a mail client.
+                var callbackUrl = $"{NavigationManager.BaseUri}Account/SetPassword?email={System.Net.WebUtility.UrlEncode(user.Email)}&token={encodedToken}";
                 await EmailSender.SendEmailAsync(user.Email, "You've been invited",
                     $"An account has been created for you. Please <a href='{callbackUrl}'>click here to set your password</a>.");
             }

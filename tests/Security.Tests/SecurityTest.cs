@@ -1,3 +1,4 @@
+using AngleSharp.Dom;
 using Bunit;
 using MicroPlumberd.Services.Identity;
 using MicroPlumberd.Services.Identity.ReadModels;
@@ -51,6 +52,14 @@ public abstract class SecurityTest : IAsyncLifetime
 
     protected static void Click(IRenderedComponent<IComponent> cut, string text)
         => cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click();
+
+    protected static IElement Input(IRenderedComponent<IComponent> cut, string label)
+        => cut.FindAll(".mud-dialog .mud-input-control").Last(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
+
+    protected static IElement CheckBox(IRenderedComponent<IComponent> cut, string label)
+        => cut.FindAll(".mud-dialog label.mud-checkbox").Single(c => c.TextContent.Trim() == label).QuerySelector("input")!;
+
+    protected static string Alert(IRenderedComponent<IComponent> cut) => cut.Find(".mud-dialog .mud-alert").TextContent.Trim();
 
     public Task InitializeAsync() => Task.CompletedTask;
 
