@@ -9,6 +9,9 @@ public partial class RolesList
     string _searchString = "";
     string _searchField = "Name";
 
+    private bool Matches(Role role) => string.IsNullOrEmpty(_searchString)
+        || (typeof(Role).GetProperty(_searchField)!.GetValue(role) as string ?? "").Contains(_searchString, StringComparison.OrdinalIgnoreCase);
+
     private void OpenSearchDialog() => _searchVisible = true;
     private void CloseSearchDialog() => _searchVisible = false;
     /// <summary>

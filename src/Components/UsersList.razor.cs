@@ -9,6 +9,9 @@ namespace MicroPlumberd.Services.Identity.Blazor.Components
         string _searchString = "";
         string _searchField = "Email";
 
+        private bool Matches(User user) => string.IsNullOrEmpty(_searchString)
+            || (typeof(User).GetProperty(_searchField)!.GetValue(user) as string ?? "").Contains(_searchString, StringComparison.OrdinalIgnoreCase);
+
         private void OpenSearchDialog() => _searchVisible = true;
         private void CloseSearchDialog() => _searchVisible = false;
         /// <summary>

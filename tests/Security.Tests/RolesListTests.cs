@@ -37,7 +37,7 @@ public class RolesListTests : SecurityTest
         Assert.Contains("Admin", cut.Find("table").TextContent);
 
         Click(cut, "Add Role");
-        cut.Find(".mud-dialog input").Change("Editors");
+        Act(cut, c => c.Find(".mud-dialog input").Change("Editors"));
         Click(cut, "Create");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -55,7 +55,7 @@ public class RolesListTests : SecurityTest
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Role name is required", cut.Find(".mud-dialog .mud-alert").TextContent.Trim()));
 
-        cut.Find(".mud-dialog input").Change("Admin");
+        Act(cut, c => c.Find(".mud-dialog input").Change("Admin"));
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Role name 'Admin' is already taken.", cut.Find(".mud-dialog .mud-alert").TextContent.Trim()));
         Assert.Single(RoleManager.Roles);
@@ -67,12 +67,12 @@ public class RolesListTests : SecurityTest
         await RoleManager.CreateAsync(new Role { Name = "Editors" });
         var cut = RenderWithDialogs<RolesList>();
 
-        cut.Find("tbody tr button").Click();
-        cut.Find(".mud-dialog input").Change(" ");
+        Act(cut, c => c.Find("tbody tr button").Click());
+        Act(cut, c => c.Find(".mud-dialog input").Change(" "));
         Click(cut, "Save");
         cut.WaitForAssertion(() => Assert.Equal("Role name is required", cut.Find(".mud-dialog .mud-alert").TextContent.Trim()));
 
-        cut.Find(".mud-dialog input").Change("Writers");
+        Act(cut, c => c.Find(".mud-dialog input").Change("Writers"));
         Click(cut, "Save");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -87,7 +87,7 @@ public class RolesListTests : SecurityTest
         await RoleManager.CreateAsync(new Role { Name = "Editors" });
         var cut = RenderWithDialogs<RolesList>();
 
-        cut.FindAll("tbody tr").Single(r => r.TextContent.Contains("Editors")).QuerySelectorAll("button")[1].Click();
+        Act(cut, c => c.FindAll("tbody tr").Single(r => r.TextContent.Contains("Editors")).QuerySelectorAll("button")[1].Click());
         Click(cut, "Delete");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -108,5 +108,20 @@ public class RolesListTests : SecurityTest
 
         cut.WaitForAssertion(() => Assert.Contains("Cannot delete the Admin role", cut.Find(".mud-dialog").TextContent));
         Assert.NotNull(await RoleManager.FindByNameAsync("Admin"));
+    }
+
+    [Fact]
+    public async Task SearchNarrowsTheRowsByNameAndClearRestoresThem()
+    {
+        foreach (var name in new[] { "Admin", "Editors", "Viewers" })
+            await RoleManager.CreateAsync(new Role { Name = name });
+        var cut = RenderWithDialogs<RolesList>();
+
+        Click(cut, "Search");
+        Act(cut, c => c.Find("input[type=text]").Input("VIEW"));
+        Assert.Equal("Viewers", Assert.Single(cut.FindAll("tbody tr")).QuerySelector("td")!.TextContent.Trim());
+
+        Click(cut, "Clear");
+        Assert.Equal(3, cut.FindAll("tbody tr").Count);
     }
 }

@@ -23,6 +23,7 @@ public abstract class SecurityTest : IAsyncLifetime
 
     protected SecurityTest()
     {
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         Context.JSInterop.Mode = JSRuntimeMode.Loose;
         Context.Services.AddMudServices();
         Context.Services.AddDataProtection();
@@ -50,8 +51,21 @@ public abstract class SecurityTest : IAsyncLifetime
             b.CloseComponent();
         });
 
+    /// <summary>
+    /// Finds and acts inside the renderer, again after each render until it succeeds, since the
+    /// dialogs render asynchronously and a handler found before a render may be gone after it.
+    /// </summary>
+    protected static void Act(IRenderedComponent<IComponent> cut, Action<IRenderedComponent<IComponent>> action)
+        => cut.WaitForAssertion(() => cut.InvokeAsync(() => action(cut)).GetAwaiter().GetResult());
+
     protected static void Click(IRenderedComponent<IComponent> cut, string text)
-        => cut.FindAll("button").Last(b => b.TextContent.Trim() == text).Click();
+        => Act(cut, c => c.FindAll("button").Last(b => b.TextContent.Trim() == text).Click());
+
+    protected static void Fill(IRenderedComponent<IComponent> cut, string label, string value)
+        => Act(cut, c => Input(c, label).Change(value));
+
+    protected static void Tick(IRenderedComponent<IComponent> cut, string label, bool value)
+        => Act(cut, c => CheckBox(c, label).Change(value));
 
     protected static IElement Input(IRenderedComponent<IComponent> cut, string label)
         => cut.FindAll(".mud-dialog .mud-input-control").Last(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;

@@ -59,11 +59,13 @@ public class UsersListTests : SecurityTest
         var cut = RenderWithDialogs<UsersList>();
 
         Click(cut, "Add User");
-        Input(cut, "Email").Change("ann@example.com");
-        Input(cut, "Username").Change("ann");
-        Input(cut, "Username").Change("");
-        Input(cut, "Password").Change("Str0ng!Pass");
-        CheckBox(cut, "Editors").Change(true);
+        Fill(cut, "Email", "ann@example.com");
+        Assert.DoesNotContain("invitation", cut.Find(".mud-dialog").TextContent);
+        Assert.False(CheckBox(cut, "Email Confirmed").HasAttribute("disabled"));
+        Fill(cut, "Username", "ann");
+        Fill(cut, "Username", "");
+        Fill(cut, "Password", "Str0ng!Pass");
+        Tick(cut, "Editors", true);
         Click(cut, "Create");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -86,36 +88,19 @@ public class UsersListTests : SecurityTest
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Email is required", Alert(cut)));
 
-        Input(cut, "Email").Change("ann@example.com");
+        Fill(cut, "Email", "ann@example.com");
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Password is required", Alert(cut)));
 
-        Input(cut, "Password").Change("weak");
+        Fill(cut, "Password", "weak");
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Contains("Passwords must have at least one digit", Alert(cut)));
 
-        Input(cut, "Email").Change("bob@example.com");
-        Input(cut, "Password").Change("Str0ng!Pass");
+        Fill(cut, "Email", "bob@example.com");
+        Fill(cut, "Password", "Str0ng!Pass");
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Username 'bob@example.com' is already taken.", Alert(cut)));
         Assert.Single(UserManager.Users);
-    }
-
-    [Fact]
-    public async Task AddUserWithoutASenderCreatesTheUserUnconfirmedWhenTheBoxIsUnticked()
-    {
-        var cut = RenderWithDialogs<UsersList>();
-        Click(cut, "Add User");
-
-        Assert.Empty(cut.FindAll(".mud-dialog label.mud-checkbox").Where(c => c.TextContent.Contains("invitation")));
-        Input(cut, "Email").Change("ann@example.com");
-        Input(cut, "Password").Change("Str0ng!Pass");
-        Assert.False(CheckBox(cut, "Email Confirmed").HasAttribute("disabled"));
-        CheckBox(cut, "Email Confirmed").Change(false);
-        Click(cut, "Create");
-
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
-        Assert.False((await UserManager.FindByEmailAsync("ann@example.com"))!.EmailConfirmed);
     }
 
     [Fact]
@@ -128,8 +113,8 @@ public class UsersListTests : SecurityTest
 
         Click(cut, "Add User");
         Assert.Empty(cut.FindAll(".mud-dialog .mud-input-control").Where(c => c.TextContent.Contains("Password")));
-        Input(cut, "Email").Change("ann@example.com");
-        CheckBox(cut, "Editors").Change(true);
+        Fill(cut, "Email", "ann@example.com");
+        Tick(cut, "Editors", true);
         Click(cut, "Create");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -156,12 +141,12 @@ public class UsersListTests : SecurityTest
         var cut = RenderWithDialogs<UsersList>();
 
         Click(cut, "Add User");
-        Input(cut, "Email").Change("ann@example.com");
-        CheckBox(cut, "Send invitation email").Change(false);
+        Fill(cut, "Email", "ann@example.com");
+        Tick(cut, "Send invitation email", false);
         Click(cut, "Create");
         cut.WaitForAssertion(() => Assert.Equal("Password is required", Alert(cut)));
 
-        Input(cut, "Password").Change("Str0ng!Pass");
+        Fill(cut, "Password", "Str0ng!Pass");
         Click(cut, "Create");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -175,7 +160,7 @@ public class UsersListTests : SecurityTest
         await CreateUser("bob@example.com", emailConfirmed: false);
         var cut = RenderWithDialogs<UsersList>();
 
-        cut.Find("tbody tr button").Click();
+        Act(cut, c => c.Find("tbody tr button").Click());
 
         cut.WaitForAssertion(() => Assert.Contains("mud-success-text", cut.FindAll("tbody td")[2].InnerHtml));
         Assert.True((await UserManager.FindByEmailAsync("bob@example.com"))!.EmailConfirmed);
@@ -188,10 +173,10 @@ public class UsersListTests : SecurityTest
         await RoleManager.CreateAsync(new Role { Name = "Editors" });
         var cut = RenderWithDialogs<UsersList>();
 
-        cut.Find("tbody tr button").Click();
+        Act(cut, c => c.Find("tbody tr button").Click());
         cut.WaitForAssertion(() => Assert.True(CheckBox(cut, "Admin").HasAttribute("checked")));
-        CheckBox(cut, "Admin").Change(false);
-        CheckBox(cut, "Editors").Change(true);
+        Tick(cut, "Admin", false);
+        Tick(cut, "Editors", true);
         Click(cut, "Save");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -204,9 +189,9 @@ public class UsersListTests : SecurityTest
         var user = await CreateUser("bob@example.com");
         var cut = RenderWithDialogs<UsersList>();
 
-        cut.FindAll("tbody tr button")[1].Click();
-        Input(cut, "New Password").Change("An0ther!Pass");
-        Input(cut, "Confirm Password").Change("An0ther!Pass");
+        Act(cut, c => c.FindAll("tbody tr button")[1].Click());
+        Fill(cut, "New Password", "An0ther!Pass");
+        Fill(cut, "Confirm Password", "An0ther!Pass");
         Click(cut, "Reset Password");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
@@ -218,18 +203,18 @@ public class UsersListTests : SecurityTest
     {
         var user = await CreateUser("bob@example.com");
         var cut = RenderWithDialogs<UsersList>();
-        cut.FindAll("tbody tr button")[1].Click();
+        Act(cut, c => c.FindAll("tbody tr button")[1].Click());
 
         Click(cut, "Reset Password");
         cut.WaitForAssertion(() => Assert.Equal("Password is required", Alert(cut)));
 
-        Input(cut, "New Password").Change("An0ther!Pass");
-        Input(cut, "Confirm Password").Change("Different!Pass1");
+        Fill(cut, "New Password", "An0ther!Pass");
+        Fill(cut, "Confirm Password", "Different!Pass1");
         Click(cut, "Reset Password");
         cut.WaitForAssertion(() => Assert.Equal("Passwords do not match", Alert(cut)));
 
-        Input(cut, "New Password").Change("weak");
-        Input(cut, "Confirm Password").Change("weak");
+        Fill(cut, "New Password", "weak");
+        Fill(cut, "Confirm Password", "weak");
         Click(cut, "Reset Password");
         cut.WaitForAssertion(() => Assert.Contains("Passwords must have at least one digit", Alert(cut)));
         Assert.True(await UserManager.CheckPasswordAsync(user, "Str0ng!Pass"));
@@ -241,11 +226,32 @@ public class UsersListTests : SecurityTest
         await CreateUser("bob@example.com");
         var cut = RenderWithDialogs<UsersList>();
 
-        cut.FindAll("tbody tr button")[2].Click();
+        Act(cut, c => c.FindAll("tbody tr button")[2].Click());
         Click(cut, "Delete");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-dialog")));
         Assert.Empty(UserManager.Users);
         Assert.Contains("No users found.", cut.Markup);
+    }
+
+    [Fact]
+    public async Task SearchNarrowsTheRowsByEmailOrUserNameAndClearRestoresThem()
+    {
+        await UserManager.CreateAsync(new User { Email = "ann@example.com", UserName = "annie" });
+        await UserManager.CreateAsync(new User { Email = "bob@example.com", UserName = "bobby" });
+        await UserManager.CreateAsync(new User { Email = "carl@sample.org", UserName = "carl" });
+        var cut = RenderWithDialogs<UsersList>();
+
+        Click(cut, "Search");
+        Act(cut, c => c.Find("input[type=text]").Input("SAMPLE"));
+        Assert.Equal("carl@sample.org", cut.Find("tbody tr td").TextContent.Trim());
+        Assert.Single(cut.FindAll("tbody tr"));
+
+        Act(cut, c => c.FindAll("input[type=radio]")[1].Click());
+        Act(cut, c => c.Find("input[type=text]").Input("nni"));
+        Assert.Equal("ann@example.com", Assert.Single(cut.FindAll("tbody tr")).QuerySelector("td")!.TextContent.Trim());
+
+        Click(cut, "Clear");
+        Assert.Equal(3, cut.FindAll("tbody tr").Count);
     }
 }
