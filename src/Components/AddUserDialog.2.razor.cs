@@ -44,7 +44,7 @@ public partial class AddUserDialog : ComponentBase
     /// Starts true when an email sender is configured (see OnInitialized). Otherwise it stays
     /// false, and the dialog always asks for a password.
     /// </summary>
-    private bool _sendInvitationEmail = true;
+    private bool _sendInvitationEmail;
     private bool _isSubmitting;
     private string? _errorMessage;
     private HashSet<string> _selectedRoles = new();
