@@ -244,9 +244,15 @@ public partial class AddUserDialog : ComponentBase
 
             if (_selectedRoles.Any())
             {
-                // This result is not checked. The dialog still closes successfully even if
-                // assigning roles fails.
-                await UserManager.AddToRolesAsync(user, _selectedRoles);
+                // A refused assignment removes the new account again and leaves the dialog open
+                // with the error, so Create can be tried again.
+                var rolesResult = await UserManager.AddToRolesAsync(user, _selectedRoles);
+                if (!rolesResult.Succeeded)
+                {
+                    await UserManager.DeleteAsync(user);
+                    _errorMessage = string.Join(", ", rolesResult.Errors.Select(e => e.Description));
+                    return;
+                }
             }
 
             if (_sendInvitationEmail && IsEmailSenderConfigured && EmailSender is not null)
@@ -257,12 +263,21 @@ public partial class AddUserDialog : ComponentBase
                 var encodedToken = System.Net.WebUtility.UrlEncode(token);
                 // The link is absolute from the app's base address, so it works from a mail client.
                 var callbackUrl = $"{NavigationManager.BaseUri}Account/SetPassword?email={System.Net.WebUtility.UrlEncode(user.Email)}&token={encodedToken}";
-                await EmailSender.SendEmailAsync(user.Email, "You've been invited",
-                    $"An account has been created for you. Please <a href='{callbackUrl}'>click here to set your password</a>.");
+                try
+                {
+                    await EmailSender.SendEmailAsync(user.Email, "You've been invited",
+                        $"An account has been created for you. Please <a href='{callbackUrl}'>click here to set your password</a>.");
+                }
+                catch
+                {
+                    // A failed mail removes the new account again, so Create can be tried again.
+                    await UserManager.DeleteAsync(user);
+                    throw;
+                }
             }
 
             // Reached only after creation and, where chosen, sending the email. If sending fails,
-            // the account already exists but the dialog stays open.
+            // the account is removed again and the dialog stays open.
             MudDialog.Close(DialogResult.Ok(user));
         }
         catch (Exception ex)
