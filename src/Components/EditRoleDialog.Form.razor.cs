@@ -21,7 +21,7 @@ public partial class EditRoleDialog : ComponentBase
                 __builder3.AddComponentParameter(7, "Required", true);
                 __builder3.AddComponentParameter(8, "Variant", Variant.Outlined);
                 __builder3.AddComponentParameter(9, "Value", _roleName);
-                __builder3.AddComponentParameter(10, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _roleName = __value, _roleName)));
+                __builder3.AddComponentParameter(10, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => _roleName = value));
                 __builder3.CloseComponent();
                 if (!string.IsNullOrEmpty(_errorMessage))
                 {

@@ -23,7 +23,7 @@ public partial class ResetPasswordDialog : ComponentBase
                 __builder3.AddComponentParameter(8, "InputType", InputType.Password);
                 __builder3.AddComponentParameter(9, "Variant", Variant.Outlined);
                 __builder3.AddComponentParameter(10, "Value", _newPassword);
-                __builder3.AddComponentParameter(11, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _newPassword = __value, _newPassword)));
+                __builder3.AddComponentParameter(11, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => _newPassword = value));
                 __builder3.CloseComponent();
                 __builder3.OpenComponent<global::MudBlazor.MudTextField<string>>(12);
                 __builder3.AddComponentParameter(13, "Label", "Confirm Password");
@@ -31,7 +31,7 @@ public partial class ResetPasswordDialog : ComponentBase
                 __builder3.AddComponentParameter(15, "InputType", InputType.Password);
                 __builder3.AddComponentParameter(16, "Variant", Variant.Outlined);
                 __builder3.AddComponentParameter(17, "Value", _confirmPassword);
-                __builder3.AddComponentParameter(18, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => _confirmPassword = __value, _confirmPassword)));
+                __builder3.AddComponentParameter(18, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => _confirmPassword = value));
                 __builder3.CloseComponent();
                 if (!string.IsNullOrEmpty(_errorMessage))
                 {
