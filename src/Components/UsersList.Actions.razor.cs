@@ -41,10 +41,9 @@ public partial class UsersList
         
         if (_emailSender != null)
         {
-            var emailSenderType = _emailSender.GetType();
             // The "NoOp" name check treats a registered do-nothing sender as unconfigured, so the
             // add-user dialog knows no mail will actually go out.
-            _isEmailSenderConfigured = !emailSenderType.Name.Contains("NoOp", StringComparison.OrdinalIgnoreCase);
+            _isEmailSenderConfigured = !_emailSender.GetType().Name.Contains("NoOp", StringComparison.OrdinalIgnoreCase);
         }
     }
 
@@ -105,7 +104,7 @@ public partial class UsersList
         var parameters = new DialogParameters<ResetPasswordDialog>
         {
             { x => x.UserManager, UserManager },
-            { x => x.User, user } // Pass User
+            { x => x.User, user }
         };
 
         IDialogReference dialog = await DialogService.ShowAsync<ResetPasswordDialog>($"Reset Password for {user.Email}", parameters);
